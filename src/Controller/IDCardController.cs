@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using DOALinkageCenter;
 using System.Web;
 using Newtonsoft.Json;
-using DOALinkageCenter.Model.LDRD;
 using LinkageDesktop.ModelsAPI;
 
 namespace LinkageDesktop.Controller {

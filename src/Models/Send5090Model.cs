@@ -1,0 +1,9 @@
+namespace LinkageDesktop.Models
+{
+    public class Send5090Model
+    {
+        public bool status { get; set; }
+
+        public string message { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace LinkageDesktop.ModelsAPI
+{
+    public class AuthOperatorParam
+    {
+        public string nameReader { get; set; }
+    }
+}
