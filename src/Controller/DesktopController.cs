@@ -1,4 +1,5 @@
 using LinkageDesktop.Models;
+using System.Configuration;
 using System.Diagnostics;
 using System.Net.NetworkInformation;
 using System.Reflection;
@@ -44,7 +45,7 @@ namespace LinkageDesktop.Controller
         {
             Ping pingSender = new Ping();
 
-             var response = pingSender.Send("192.168.105.52");
+             var response = pingSender.Send(ConfigurationManager.AppSettings["AMIServer"]);
             if(response.Status.ToString() == "Success")
             {
                 var response1 = new
