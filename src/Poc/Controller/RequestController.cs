@@ -113,12 +113,12 @@ namespace LinkageDesktop.Poc.Controller
                 });
             }
 
-            linkageService.send_5090(param.nameReader.Trim(), param.xKey, param.tKey);
+            var result = linkageService.send_5090(param.nameReader.Trim(), param.xKey, param.tKey);
 
             return Ok(new
             {
-                status = true,
-                message = "Authorize Emergency success.",
+                status = result.status,
+                message = result.message,
                 authData = new { }
             });
         }
@@ -126,11 +126,11 @@ namespace LinkageDesktop.Poc.Controller
         [HttpPost]
         public IHttpActionResult authPeople([FromBody] EmergencyModel param)
         {
-            linkageService.send_5090_pincode(param.nameReader.Trim(), param.xKey, param.tKey);
+            var result = linkageService.send_5090_pincode(param.nameReader.Trim(), param.xKey, param.tKey);
             return Ok(new
             {
-                status = true,
-                message = "Authorize Emergency success.",
+                status = result.status,
+                message = result.message,
                 authData = new { }
             });
         }
