@@ -19,7 +19,7 @@ namespace LinkageDesktop.Tests
         const string Reader = "Reader A";
         const string EmptyReader = "Reader B";
         const string Pid = "3100600123457";
-        static readonly string data = Path.Combine(Path.GetTempPath(), "linkage-desktop-tests");
+        static readonly string data = Path.Combine(Path.GetTempPath(), "linkage-desktop-tests-" + Guid.NewGuid().ToString("N"));
 
         readonly HttpClient client = new HttpClient(new HttpServer(Program.CreateConfiguration())) { BaseAddress = new Uri("http://localhost/") };
 
