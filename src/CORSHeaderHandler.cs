@@ -1,3 +1,5 @@
+using System.Configuration;
+using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 
@@ -10,7 +12,10 @@ namespace LinkageDesktop
             return base.SendAsync(request, cancellationToken).ContinueWith(task =>
             {
                 var response = task.Result;
-                response.Headers.Add("Access-Control-Allow-Origin", "*");
+                // Only the web pages of the AllowedOrigins setting may read the answers.
+                string origin = request.Headers.Contains("Origin") ? request.Headers.GetValues("Origin").First() : null;
+                if (origin != null && (ConfigurationManager.AppSettings["AllowedOrigins"] ?? "").Split(',').Contains(origin))
+                    response.Headers.Add("Access-Control-Allow-Origin", origin);
                 return response;
             });
         }

@@ -53,10 +53,13 @@ namespace LinkageDesktop.Tests
         }
 
         [Fact]
-        public async Task ConnectListsTheReadersWithTheCorsHeader()
+        public async Task ConnectListsTheReadersWithTheCorsHeaderForAnAllowedOriginOnly()
         {
-            HttpResponseMessage response = await Send("api/Desktop/connect");
-            Assert.Equal(new[] { "*" }, response.Headers.GetValues("Access-Control-Allow-Origin"));
+            Func<string, Task<HttpResponseMessage>> connectFrom = origin => client.SendAsync(new HttpRequestMessage(HttpMethod.Get, "api/Desktop/connect") { Headers = { { "Origin", origin } } });
+            Assert.False((await connectFrom("http://elsewhere.example")).Headers.Contains("Access-Control-Allow-Origin"));
+
+            HttpResponseMessage response = await connectFrom("http://localhost");
+            Assert.Equal(new[] { "http://localhost" }, response.Headers.GetValues("Access-Control-Allow-Origin"));
             JObject answer = JObject.Parse(await response.Content.ReadAsStringAsync());
             Assert.Equal(new[] { Reader, EmptyReader }, answer["data"].ToObject<string[]>());
         }
