@@ -101,6 +101,8 @@ namespace LinkageDesktop
 
                 if (returnCode != 0)
                 {
+                    returnObj.status = false;
+                    returnObj.statusCode = status;
                     return returnObj;
                 }
 
@@ -728,6 +730,11 @@ namespace LinkageDesktop
                         returnCode = 99;
                         status = -99;
                         returnCode = SCAPI.GetMatchStatus(EghlopeNo, ReaderNo, ref DongArr, arrLen, ref DataArr, ref Dong_Len, ref matchScore, ref status);
+
+                        if (returnCode != 0 || matchScore != 1)
+                        {
+                            return returnObj;
+                        }
 
 
                         string Base64 = new string(' ', 255);
