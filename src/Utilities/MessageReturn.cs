@@ -73,7 +73,8 @@ namespace LinkageDesktop.Utilities
                 {"99999", "ไม่มีสิทธิในการทำงาน (Invalid Application ID)"}
             };
 
-            return returns[statusID];
+            string message;
+            return returns.TryGetValue(statusID, out message) ? message : statusID;
         }
     }
 }

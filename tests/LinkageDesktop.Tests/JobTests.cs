@@ -150,9 +150,10 @@ namespace LinkageDesktop.Tests
         }
 
         [Fact]
-        public void MessageStatus5TableLoadsAndAnswersAStatus()
+        public void MessageStatus5AnswersAListedStatusAndHandsBackAnUnlistedOne()
         {
             Assert.Equal("PIN ไม่ถูกต้อง", MessageReturn.GetMessageStatus5("90090"));
+            Assert.Equal("12345", MessageReturn.GetMessageStatus5("12345"));
         }
     }
 }
