@@ -491,6 +491,11 @@ namespace LinkageDesktop
             returnCode = AMI.AMI_REQUEST(ref hostName, ref DL301_request, ref sendlLen, DL101_receive, ref maxLen, ref receiveLen, ref timeOut, ref status);
             byte[] structAMIREC = new byte[receiveLen];
             System.Runtime.InteropServices.Marshal.Copy(DL101_receive, structAMIREC, 0, receiveLen);
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(DL101_receive);
+            if (returnCode != 0)
+            {
+                return returnObj;
+            }
             Recive5000 rc5000 = new Recive5000(ref structAMIREC);
 
             returnObj.status = true;

@@ -14,12 +14,13 @@ namespace DOALinkageCenter
         {
             public string GetStatus3Description(int status)
             {
-                return status == NoSession ? "AMI session not opened" : status == UnknownCommand ? "Unknown AMI request" : "AMI request failed, status " + status;
+                return status == NoSession ? "AMI session not opened" : status == UnknownCommand ? "Unknown AMI request" : status == NoServer ? "No AMI server at that host" : "AMI request failed, status " + status;
             }
         }
 
         private const int NoSession = 1;
         private const int UnknownCommand = 2;
+        private const int NoServer = 3;
 
         private static string session;
         // The T keys that 9081 gave.
@@ -35,6 +36,11 @@ namespace DOALinkageCenter
             if (string.IsNullOrEmpty(host))
             {
                 host = "localhost";
+            }
+            else if (host != "localhost")
+            {
+                status = NoServer;
+                return status;
             }
             string text = request.Substring(0, requestLength);
             string command = text.Substring(0, 4);

@@ -111,7 +111,7 @@ namespace LinkageDesktop.Tests
         }
 
         [Fact]
-        public async Task CallLinkageGivesTheRecordOnlyForAGivenTKey()
+        public async Task CallLinkageGivesTheRecordOnlyForAGivenTKeyAndAReachedServer()
         {
             JObject auth = await Authorize();
             JObject answer = await Json("CallLinkage", new { host = (string)auth["host"], tKey = (string)auth["tKey"], officeCode5 = "01061", versionCode2 = "01", serviceCode3 = "027", idCardNoPeople = Pid });
@@ -120,6 +120,9 @@ namespace LinkageDesktop.Tests
 
             JObject refused = await Json("CallLinkage", new { host = (string)auth["host"], tKey = new string('A', 32), officeCode5 = "01061", versionCode2 = "01", serviceCode3 = "027", idCardNoPeople = Pid });
             Assert.Equal("90001", (string)refused["message"]);
+
+            HttpResponseMessage unreached = await Send("CallLinkage", new { host = "elsewhere", tKey = (string)auth["tKey"], officeCode5 = "01061", versionCode2 = "01", serviceCode3 = "027", idCardNoPeople = Pid });
+            Assert.Equal(HttpStatusCode.BadRequest, unreached.StatusCode);
         }
 
         [Fact]
