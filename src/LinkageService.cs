@@ -629,8 +629,8 @@ namespace LinkageDesktop
                             System.Runtime.InteropServices.Marshal.Copy(DL501_receive, structAMI121, 0, recvLen5090);
                             Recive5090 rc6095 = new Recive5090(ref structAMI121);
 
-                            returnObj.status = true;
-                            returnObj.message = "5090 Authorize Success";
+                            returnObj.status = rc6095.ReturnStatus5 == "00000";
+                            returnObj.message = returnObj.status ? "5090 Authorize Success" : MessageReturn.GetMessageStatus5(rc6095.ReturnStatus5);
                         }
 
                         #endregion
@@ -779,8 +779,8 @@ namespace LinkageDesktop
                                 System.Runtime.InteropServices.Marshal.Copy(DL501_receive, structAMI121, 0, recvLen5090);
                                 Recive5090 rc6095 = new Recive5090(ref structAMI121);
 
-                                returnObj.status = true;
-                                returnObj.message = "5090 Authorize Emergency By PinCode Success";
+                                returnObj.status = rc6095.ReturnStatus5 == "00000";
+                                returnObj.message = returnObj.status ? "5090 Authorize Emergency By PinCode Success" : MessageReturn.GetMessageStatus5(rc6095.ReturnStatus5);
                             }
                         }
                     }

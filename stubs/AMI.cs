@@ -64,7 +64,7 @@ namespace DOALinkageCenter
                     answer = Linkage(text);
                     break;
                 case "5090":
-                    answer = "00000";
+                    answer = KnownTKey(text) ? "00000" : "90001";
                     break;
                 default:
                     status = UnknownCommand;
@@ -80,14 +80,18 @@ namespace DOALinkageCenter
         // 5000 + T key (32) + office code (5) + version (2) + service code (3) + pid: the service's record of that pid.
         private static string Linkage(string request)
         {
-            bool known;
-            lock (tKeys) known = request.Length > 46 && tKeys.Contains(request.Substring(4, 32));
-            if (!known)
+            if (request.Length <= 46 || !KnownTKey(request))
             {
                 return "90001";
             }
             string file = Path.Combine(StubData.Folder, "linkage", request.Substring(43, 3), request.Substring(46).Trim() + ".json");
             return File.Exists(file) ? "00000" + File.ReadAllText(file) : "90500";
+        }
+
+        // Whether the T key that follows the command is one that 9081 gave.
+        private static bool KnownTKey(string request)
+        {
+            lock (tKeys) return request.Length >= 36 && tKeys.Contains(request.Substring(4, 32));
         }
 
         private static string NewKey()

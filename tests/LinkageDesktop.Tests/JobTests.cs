@@ -134,6 +134,7 @@ namespace LinkageDesktop.Tests
             Assert.Equal("5090 Authorize Success", (string)answer["message"]);
 
             Assert.False((bool)(await Json("api/Request/authEmergency", new { nameReader = EmptyReader, xKey = (string)auth["xKey"], tKey = (string)auth["tKey"] }))["status"]);
+            Assert.False((bool)(await Json("api/Request/authEmergency", new { nameReader = Reader, xKey = (string)auth["xKey"], tKey = new string('A', 32) }))["status"]);
 
             HttpResponseMessage missing = await client.PostAsync("api/Request/authEmergency", new StringContent("", Encoding.UTF8, "application/json"));
             JObject refused = JObject.Parse(await missing.Content.ReadAsStringAsync());
@@ -150,6 +151,7 @@ namespace LinkageDesktop.Tests
             Assert.Equal("5090 Authorize Emergency By PinCode Success", (string)answer["message"]);
 
             Assert.False((bool)(await Json("api/Request/authPeople", new { nameReader = EmptyReader, xKey = (string)auth["xKey"], tKey = (string)auth["tKey"] }))["status"]);
+            Assert.False((bool)(await Json("api/Request/authPeople", new { nameReader = Reader, xKey = (string)auth["xKey"], tKey = new string('A', 32) }))["status"]);
         }
 
         [Fact]
