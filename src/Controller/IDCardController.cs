@@ -38,7 +38,9 @@ namespace LinkageDesktop.Controller {
         public IHttpActionResult Read([FromBody] AuthOperatorParam param) {
             CardInfoViewModel data = new CardInfoViewModel();
 
-            // A null param or a null nameReader throws here, before any reader is contacted.
+            if (string.IsNullOrEmpty(param?.nameReader)) {
+                return BadRequest("Not Found Card Reader");
+            }
             data = linkageService.readIDCard(param.nameReader.Trim());
 
             if (data.status) {

@@ -23,7 +23,7 @@ namespace LinkageDesktop.Poc.Controller
 
             try
             {
-                if(string.IsNullOrEmpty(param.nameReader))
+                if(string.IsNullOrEmpty(param?.nameReader))
                 {
                     return BadRequest("Not Found Card Reader");
                 }
@@ -89,6 +89,10 @@ namespace LinkageDesktop.Poc.Controller
         [Route("CallLinkage")]
         public IHttpActionResult callLinkage([FromBody] Send5000Param param)
         {
+            if (param == null)
+            {
+                return BadRequest();
+            }
             var result = linkageService.send_5000(param);
 
             if(result.status)
@@ -103,7 +107,7 @@ namespace LinkageDesktop.Poc.Controller
         [HttpPost]
         public IHttpActionResult authEmergency([FromBody]EmergencyModel param)
         {
-            if(param == null)
+            if(param?.nameReader == null)
             {
                 return Ok(new
                 {
@@ -126,6 +130,10 @@ namespace LinkageDesktop.Poc.Controller
         [HttpPost]
         public IHttpActionResult authPeople([FromBody] EmergencyModel param)
         {
+            if (param?.nameReader == null)
+            {
+                return Ok(new { status = false, message = "Authorize People not success. param is required", authData = new { } });
+            }
             var result = linkageService.send_5090_pincode(param.nameReader.Trim(), param.xKey, param.tKey);
             return Ok(new
             {
