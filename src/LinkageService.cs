@@ -325,6 +325,7 @@ namespace LinkageDesktop
                 returnObj.message = ex.Message.ToString();
                 returnObj.description = "ไม่สามารถเชื่อมต่อ Server กรมการปกครองได้";
             }
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(recvPointer);
             #endregion
             return returnObj;
         }
@@ -632,6 +633,7 @@ namespace LinkageDesktop
                             returnObj.status = rc6095.ReturnStatus5 == "00000";
                             returnObj.message = returnObj.status ? "5090 Authorize Success" : MessageReturn.GetMessageStatus5(rc6095.ReturnStatus5);
                         }
+                        System.Runtime.InteropServices.Marshal.FreeHGlobal(DL501_receive);
 
                         #endregion
 
@@ -641,7 +643,7 @@ namespace LinkageDesktop
             }
             catch (Exception e)
             {
-                e.ToString();
+                returnObj.message = e.Message;
             }
 
             return returnObj;
@@ -782,6 +784,7 @@ namespace LinkageDesktop
                                 returnObj.status = rc6095.ReturnStatus5 == "00000";
                                 returnObj.message = returnObj.status ? "5090 Authorize Emergency By PinCode Success" : MessageReturn.GetMessageStatus5(rc6095.ReturnStatus5);
                             }
+                            System.Runtime.InteropServices.Marshal.FreeHGlobal(DL501_receive);
                         }
                     }
 
@@ -789,7 +792,7 @@ namespace LinkageDesktop
             }
             catch (Exception e)
             {
-                e.ToString();
+                returnObj.message = e.Message;
             }
 
             return returnObj;

@@ -46,6 +46,7 @@ namespace LinkageDesktop.Controller
             Ping pingSender = new Ping();
 
              var response = pingSender.Send(ConfigurationManager.AppSettings["AMIServer"]);
+            pingSender.Dispose();
             if(response.Status.ToString() == "Success")
             {
                 var response1 = new
