@@ -29,6 +29,10 @@ namespace LinkageDesktop
             {
                 HttpListenerContext context = listener.GetContext();
                 var request = new HttpRequestMessage(new HttpMethod(context.Request.HttpMethod), context.Request.Url);
+                foreach (string name in context.Request.Headers)
+                {
+                    request.Headers.TryAddWithoutValidation(name, context.Request.Headers[name]);
+                }
                 if (context.Request.HasEntityBody)
                 {
                     request.Content = new StreamContent(context.Request.InputStream);
