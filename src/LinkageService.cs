@@ -743,7 +743,6 @@ namespace LinkageDesktop
                             return returnObj;
                         }
 
-
                         string Base64 = new string(' ', 255);
                         int BaseLen = 255;
 
