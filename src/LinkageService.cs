@@ -184,8 +184,8 @@ namespace LinkageDesktop
                 byte[] photo = System.Text.Encoding.Default.GetBytes(vPhoto.ToCharArray(), 2, vPhoto.Length - 2);
 
                 returnObj.CardNumber = vData;
-                returnObj.FullName_TH = TName.Replace("#", " "); ;
-                returnObj.FullName_EN = EName.Replace("#", " "); ;
+                returnObj.FullName_TH = TName.Replace("#", " ");
+                returnObj.FullName_EN = EName.Replace("#", " ");
                 returnObj.BirthDay = DBirth;
                 returnObj.Address = Address.Replace("#", " ");
                 returnObj.Issue = DIssue;
@@ -278,7 +278,7 @@ namespace LinkageDesktop
             int recvLen = 0;
             int maxLen = 65536;
             int sendLen = sendBuf.Length;
-            IntPtr recvPointer = System.Runtime.InteropServices.Marshal.AllocHGlobal((int)maxLen);
+            IntPtr recvPointer = System.Runtime.InteropServices.Marshal.AllocHGlobal(maxLen);
             returnCode = 99;
             status = -99;
             int connTimeOut = 1000;
@@ -308,7 +308,7 @@ namespace LinkageDesktop
                     else
                     {
                         returnObj.message = "ไม่สามารถเชื่อมต่อ AMI Server ได้";
-                        returnObj.description = LinkageDesktop.Utilities.MessageReturn.GetMessageStatus5(rc9080.ReturnStatus5);
+                        returnObj.description = MessageReturn.GetMessageStatus5(rc9080.ReturnStatus5);
                     }
 
                 }
@@ -322,7 +322,7 @@ namespace LinkageDesktop
             }
             catch (Exception ex)
             {
-                returnObj.message = ex.Message.ToString();
+                returnObj.message = ex.Message;
                 returnObj.description = "ไม่สามารถเชื่อมต่อ Server กรมการปกครองได้";
             }
             System.Runtime.InteropServices.Marshal.FreeHGlobal(recvPointer);
@@ -425,7 +425,7 @@ namespace LinkageDesktop
             int recvLen = 0;
             int maxLen = 65536;
             int sendLen = sendBuf.Length;
-            IntPtr recvPointer = System.Runtime.InteropServices.Marshal.AllocHGlobal((int)maxLen);
+            IntPtr recvPointer = System.Runtime.InteropServices.Marshal.AllocHGlobal(maxLen);
             operatorInfo.receivePointer = recvPointer;
             returnCode = 99;
             status = -99;
@@ -453,7 +453,7 @@ namespace LinkageDesktop
                 else
                 {
                     returnObj.message = "ไม่สามารถเชื่อมต่อ AMI Server ได้";
-                    returnObj.description = LinkageDesktop.Utilities.MessageReturn.GetMessageStatus5(rc9081.ReturnStatus5);
+                    returnObj.description = MessageReturn.GetMessageStatus5(rc9081.ReturnStatus5);
 
                 }
 
@@ -486,7 +486,7 @@ namespace LinkageDesktop
             string DL301_request = string.Format("{0}{1}{2}{3}{4}{5}", "5000", tKey, param.officeCode5, param.versionCode2, param.serviceCode3, idCardNoPeople);
             int sendlLen = DL301_request.Length;
             int timeOut = 30;
-            IntPtr DL101_receive = System.Runtime.InteropServices.Marshal.AllocHGlobal((int)maxLen);
+            IntPtr DL101_receive = System.Runtime.InteropServices.Marshal.AllocHGlobal(maxLen);
 
             AMI.AMI_SESSION(ref SID, ref subAppletLen);
             returnCode = AMI.AMI_REQUEST(ref hostName, ref DL301_request, ref sendlLen, DL101_receive, ref maxLen, ref receiveLen, ref timeOut, ref status);
@@ -578,7 +578,7 @@ namespace LinkageDesktop
 
                     #region [ รับค่า RMAC และเข้ารหัส GMSx]
 
-                    string hexDong = System.BitConverter.ToString(System.Text.Encoding.Default.GetBytes(xKey)).ToString().Replace("-", "");
+                    string hexDong = System.BitConverter.ToString(System.Text.Encoding.Default.GetBytes(xKey)).Replace("-", "");
                     int arrLen = hexDong.Length;
 
                     string DataArr = Strings.Space(5000);
@@ -615,7 +615,7 @@ namespace LinkageDesktop
                         int sendlLen = DL501_request.Length;
                         int timeOut = 1000;
 
-                        IntPtr DL501_receive = System.Runtime.InteropServices.Marshal.AllocHGlobal((int)maxLen);
+                        IntPtr DL501_receive = System.Runtime.InteropServices.Marshal.AllocHGlobal(maxLen);
 
                         returnCode = 99;
                         status = -99;
@@ -765,7 +765,7 @@ namespace LinkageDesktop
                             int sendlLen = DL501_request.Length;
                             int timeOut = 1000;
 
-                            IntPtr DL501_receive = System.Runtime.InteropServices.Marshal.AllocHGlobal((int)maxLen);
+                            IntPtr DL501_receive = System.Runtime.InteropServices.Marshal.AllocHGlobal(maxLen);
 
                             returnCode = 99;
                             status = -99;
