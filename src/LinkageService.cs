@@ -272,8 +272,7 @@ namespace LinkageDesktop
         {
             Send9080Model returnObj = new Send9080Model();
             #region [9080]
-            string sendBuf = string.Empty;
-            sendBuf = string.Format("{0}{1}{2}{3}", commandCode9080, pid, card_sn, officeCodeDepartment);
+            string sendBuf = string.Format("{0}{1}{2}{3}", commandCode9080, pid, card_sn, officeCodeDepartment);
 
             int recvLen = 0;
             int maxLen = 65536;
@@ -333,7 +332,6 @@ namespace LinkageDesktop
         public VerifyPinCodeModel verifyPinCode(byte[] AIDBin, int AIDBinLength, string xKey32)
         {
             VerifyPinCodeModel returnObj = new VerifyPinCodeModel();
-            string httpEnv = string.Empty;
             string getMatch = string.Empty;
             util.Str2Bin("A000000084060002", ref AIDBin, ref AIDBinLength);
             returnCode = SCAPI.SelectApplet(ref AIDBin[0], AIDBinLength, ref status);
@@ -385,8 +383,7 @@ namespace LinkageDesktop
                         returnCode = SCAPI.EnvelopeGMSx(1, ref DataArr, Dong_Len, ref base64, ref BaseLen, ref status);
                         if (returnCode == 0)
                         {
-                            httpEnv = base64;
-                            returnObj.envelopGMXs = httpEnv;
+                            returnObj.envelopGMXs = base64;
                             returnObj.getMatch = getMatch;
                             returnObj.status = true;
                         }
@@ -433,8 +430,7 @@ namespace LinkageDesktop
             AMI.AMI_SESSION(ref SID, ref sidLen);
             returnCode = AMI.AMI_REQUEST(ref host, ref sendBuf, ref sendLen, recvPointer, ref maxLen, ref recvLen, ref connTimeOut, ref status);
 
-            string mHost = host;
-            operatorInfo.host = mHost;
+            operatorInfo.host = host;
 
             if (returnCode == 0)
             {
@@ -446,7 +442,7 @@ namespace LinkageDesktop
                 if (rc9081.ReturnStatus5 == "00000" || rc9081.ReturnStatus5 == "95005")
                 {
                     returnObj.tKey = rc9081.TKey32;
-                    returnObj.host = mHost;
+                    returnObj.host = host;
                     returnObj.receivePointer = recvPointer;
                     returnObj.status = true;
                 }
@@ -514,8 +510,7 @@ namespace LinkageDesktop
                 returnCode = 99;
                 status = -99;
 
-                int openStatus = SCAPI.OpenReader(ref readerName, ref status);
-                returnCode = openStatus;
+                returnCode = SCAPI.OpenReader(ref readerName, ref status);
 
                 if (returnCode == 0)
                 {
@@ -657,8 +652,7 @@ namespace LinkageDesktop
             {
                 returnCode = 99;
                 status = -99;
-                int openStatus = SCAPI.OpenReader(ref readerName, ref status);
-                returnCode = openStatus;
+                returnCode = SCAPI.OpenReader(ref readerName, ref status);
                 if (returnCode == 0)
                 {
                     returnCode = 99;
@@ -751,8 +745,6 @@ namespace LinkageDesktop
                         returnCode = SCAPI.EnvelopeGMSx(1, ref DataArr, Dong_Len, ref Base64, ref BaseLen, ref status);
                         if (returnCode == 0)
                         {
-                            returnCode = 0;
-                            status = 0;
                             int recvLen5090 = 0;
                             int maxLen = 65536;
                             string DL501_request = string.Format("{0}{1}{2}{3}{4}{5}:{6}", "5090", tKey,
