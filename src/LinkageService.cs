@@ -23,7 +23,6 @@ namespace LinkageDesktop
         private string SID = "DOALinkage";
         private const string officeCodeDepartment = "01061";
 
-        SCAPI.SCAPI_STATUS scapi_stt;
         AMI_STATUS ami_stt;
         Recive9080 rc9080;
         Recive9081 rc9081;

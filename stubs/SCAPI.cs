@@ -12,8 +12,6 @@ namespace DOALinkageCenter
 {
     public static class SCAPI
     {
-        public class SCAPI_STATUS { }
-
         private const int NoCard = 2002;
         private const int UnknownReader = 2003;
         private const int NoMember = 3001;
