@@ -355,7 +355,7 @@ namespace LinkageDesktop
                 if (returnCode == 0)
                 {
                     int ReaderNo = 0;
-                    int EghlopeNo = 1;
+                    int EnvelopeNo = 1;
                     int Dong_Len;
                     int matchScore;
 
@@ -369,7 +369,7 @@ namespace LinkageDesktop
 
                     returnCode = 99;
                     status = -99;
-                    returnCode = SCAPI.GetMatchStatus(EghlopeNo, ReaderNo, ref DongArr, arrLen, ref DataArr, ref Dong_Len, ref matchScore, ref status);
+                    returnCode = SCAPI.GetMatchStatus(EnvelopeNo, ReaderNo, ref DongArr, arrLen, ref DataArr, ref Dong_Len, ref matchScore, ref status);
 
                     if (returnCode == 0 && matchScore == 1)
                     {
@@ -472,27 +472,27 @@ namespace LinkageDesktop
             status = -99;
 
             string idCardNoPeople = param.idCardNoPeople;
-            int subAppletLen = SID.Length;
+            int sidLen = SID.Length;
             string hostName = param.host;
             string tKey = param.tKey;
 
             int receiveLen = 0;
             int maxLen = 65536;
-            string DL301_request = string.Format("{0}{1}{2}{3}{4}{5}", "5000", tKey, param.officeCode5, param.versionCode2, param.serviceCode3, idCardNoPeople);
-            int sendlLen = DL301_request.Length;
+            string sendBuf = string.Format("{0}{1}{2}{3}{4}{5}", "5000", tKey, param.officeCode5, param.versionCode2, param.serviceCode3, idCardNoPeople);
+            int sendLen = sendBuf.Length;
             int timeOut = 30;
-            IntPtr DL101_receive = System.Runtime.InteropServices.Marshal.AllocHGlobal(maxLen);
+            IntPtr recvPointer = System.Runtime.InteropServices.Marshal.AllocHGlobal(maxLen);
 
-            AMI.AMI_SESSION(ref SID, ref subAppletLen);
-            returnCode = AMI.AMI_REQUEST(ref hostName, ref DL301_request, ref sendlLen, DL101_receive, ref maxLen, ref receiveLen, ref timeOut, ref status);
-            byte[] structAMIREC = new byte[receiveLen];
-            System.Runtime.InteropServices.Marshal.Copy(DL101_receive, structAMIREC, 0, receiveLen);
-            System.Runtime.InteropServices.Marshal.FreeHGlobal(DL101_receive);
+            AMI.AMI_SESSION(ref SID, ref sidLen);
+            returnCode = AMI.AMI_REQUEST(ref hostName, ref sendBuf, ref sendLen, recvPointer, ref maxLen, ref receiveLen, ref timeOut, ref status);
+            byte[] structAMI = new byte[receiveLen];
+            System.Runtime.InteropServices.Marshal.Copy(recvPointer, structAMI, 0, receiveLen);
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(recvPointer);
             if (returnCode != 0)
             {
                 return returnObj;
             }
-            Recive5000 rc5000 = new Recive5000(ref structAMIREC);
+            Recive5000 rc5000 = new Recive5000(ref structAMI);
 
             returnObj.status = true;
             returnObj.message = rc5000.ReturnStatus5;
@@ -588,7 +588,7 @@ namespace LinkageDesktop
                     if (returnCode <= 0)
                     {
 
-                        #region [ห่ อ ซ อ ง สั น ติ ภ า พ]
+                        #region [ห่อซองสันติภาพ]
                         int base64Len = 255;
                         string Base64 = Strings.Space(255);
                         returnCode = 99;
@@ -599,35 +599,35 @@ namespace LinkageDesktop
                         status = -99;
                         int recvLen5090 = 0;
                         int maxLen = 65536;
-                        string DL501_request = string.Format("{0}{1}{2}{3}{4}{5}:{6}", "5090", tKey,
+                        string sendBuf = string.Format("{0}{1}{2}{3}{4}{5}:{6}", "5090", tKey,
                             vData.Trim(),
                             card_serial.Trim(),
                             "2",
                             base64Len,
                             Base64.Substring(0, base64Len));
 
-                        int sendlLen = DL501_request.Length;
+                        int sendLen = sendBuf.Length;
                         int timeOut = 1000;
 
-                        IntPtr DL501_receive = System.Runtime.InteropServices.Marshal.AllocHGlobal(maxLen);
+                        IntPtr recvPointer = System.Runtime.InteropServices.Marshal.AllocHGlobal(maxLen);
 
                         returnCode = 99;
                         status = -99;
                         int sidLen = SID.Length;
                         AMI.AMI_SESSION(ref SID, ref sidLen);
                         string host = "";
-                        returnCode = AMI.AMI_REQUEST(ref host, ref DL501_request, ref sendlLen, DL501_receive, ref maxLen, ref recvLen5090, ref timeOut, ref status);
+                        returnCode = AMI.AMI_REQUEST(ref host, ref sendBuf, ref sendLen, recvPointer, ref maxLen, ref recvLen5090, ref timeOut, ref status);
 
                         if (returnCode <= 0)
                         {
-                            byte[] structAMI121 = new byte[recvLen5090 + 1];
-                            System.Runtime.InteropServices.Marshal.Copy(DL501_receive, structAMI121, 0, recvLen5090);
-                            Recive5090 rc6095 = new Recive5090(ref structAMI121);
+                            byte[] structAMI = new byte[recvLen5090 + 1];
+                            System.Runtime.InteropServices.Marshal.Copy(recvPointer, structAMI, 0, recvLen5090);
+                            Recive5090 rc5090 = new Recive5090(ref structAMI);
 
-                            returnObj.status = rc6095.ReturnStatus5 == "00000";
-                            returnObj.message = returnObj.status ? "5090 Authorize Success" : MessageReturn.GetMessageStatus5(rc6095.ReturnStatus5);
+                            returnObj.status = rc5090.ReturnStatus5 == "00000";
+                            returnObj.message = returnObj.status ? "5090 Authorize Success" : MessageReturn.GetMessageStatus5(rc5090.ReturnStatus5);
                         }
-                        System.Runtime.InteropServices.Marshal.FreeHGlobal(DL501_receive);
+                        System.Runtime.InteropServices.Marshal.FreeHGlobal(recvPointer);
 
                         #endregion
 
@@ -715,7 +715,7 @@ namespace LinkageDesktop
                     if (returnCode <= 0)
                     {
                         int ReaderNo = 0;
-                        int EghlopeNo = 1;
+                        int EnvelopeNo = 1;
                         int Dong_Len;
                         int matchScore;
 
@@ -729,7 +729,7 @@ namespace LinkageDesktop
 
                         returnCode = 99;
                         status = -99;
-                        returnCode = SCAPI.GetMatchStatus(EghlopeNo, ReaderNo, ref DongArr, arrLen, ref DataArr, ref Dong_Len, ref matchScore, ref status);
+                        returnCode = SCAPI.GetMatchStatus(EnvelopeNo, ReaderNo, ref DongArr, arrLen, ref DataArr, ref Dong_Len, ref matchScore, ref status);
 
                         if (returnCode != 0 || matchScore != 1)
                         {
@@ -746,35 +746,35 @@ namespace LinkageDesktop
                         {
                             int recvLen5090 = 0;
                             int maxLen = 65536;
-                            string DL501_request = string.Format("{0}{1}{2}{3}{4}{5}:{6}", "5090", tKey,
+                            string sendBuf = string.Format("{0}{1}{2}{3}{4}{5}:{6}", "5090", tKey,
                                 vData.Trim(),
                                 card_serial.Trim(),
                                 "1",
                                 BaseLen,
                                 Base64.Substring(0, BaseLen));
 
-                            int sendlLen = DL501_request.Length;
+                            int sendLen = sendBuf.Length;
                             int timeOut = 1000;
 
-                            IntPtr DL501_receive = System.Runtime.InteropServices.Marshal.AllocHGlobal(maxLen);
+                            IntPtr recvPointer = System.Runtime.InteropServices.Marshal.AllocHGlobal(maxLen);
 
                             returnCode = 99;
                             status = -99;
                             int sidLen = SID.Length;
                             AMI.AMI_SESSION(ref SID, ref sidLen);
                             string host = "";
-                            returnCode = AMI.AMI_REQUEST(ref host, ref DL501_request, ref sendlLen, DL501_receive, ref maxLen, ref recvLen5090, ref timeOut, ref status);
+                            returnCode = AMI.AMI_REQUEST(ref host, ref sendBuf, ref sendLen, recvPointer, ref maxLen, ref recvLen5090, ref timeOut, ref status);
 
                             if (returnCode <= 0)
                             {
-                                byte[] structAMI121 = new byte[recvLen5090 + 1];
-                                System.Runtime.InteropServices.Marshal.Copy(DL501_receive, structAMI121, 0, recvLen5090);
-                                Recive5090 rc6095 = new Recive5090(ref structAMI121);
+                                byte[] structAMI = new byte[recvLen5090 + 1];
+                                System.Runtime.InteropServices.Marshal.Copy(recvPointer, structAMI, 0, recvLen5090);
+                                Recive5090 rc5090 = new Recive5090(ref structAMI);
 
-                                returnObj.status = rc6095.ReturnStatus5 == "00000";
-                                returnObj.message = returnObj.status ? "5090 Authorize Emergency By PinCode Success" : MessageReturn.GetMessageStatus5(rc6095.ReturnStatus5);
+                                returnObj.status = rc5090.ReturnStatus5 == "00000";
+                                returnObj.message = returnObj.status ? "5090 Authorize Emergency By PinCode Success" : MessageReturn.GetMessageStatus5(rc5090.ReturnStatus5);
                             }
-                            System.Runtime.InteropServices.Marshal.FreeHGlobal(DL501_receive);
+                            System.Runtime.InteropServices.Marshal.FreeHGlobal(recvPointer);
                         }
                     }
 
