@@ -47,7 +47,7 @@ namespace LinkageDesktop.Controller
 
              var response = pingSender.Send(ConfigurationManager.AppSettings["AMIServer"]);
             pingSender.Dispose();
-            if(response.Status.ToString() == "Success")
+            if(response.Status == IPStatus.Success)
             {
                 var response1 = new
                 {
